@@ -188,9 +188,9 @@ public class RMLauncher : MonoBehaviour
                 }
             }
         };
+        process.BeginOutputReadLine();
 
         process.WaitForExit();
-        string output = process.StandardOutput.ReadToEnd();
         string error = process.StandardError.ReadToEnd();
         // robocopy reports success with exit codes below 8
         if (process.ExitCode < 8)
