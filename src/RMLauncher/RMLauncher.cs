@@ -183,14 +183,20 @@ public class RMLauncher : MonoBehaviour
                 if (e.Data.Contains("Copied"))
                 {
                     fileCount++;
-                    Patcher.value = fileCount;
-                    Kb.text = "Patch Extraction : " + Patcher.value.ToString();
                 }
             }
         };
         process.BeginOutputReadLine();
 
+        while (!process.HasExited)
+        {
+            Patcher.value = fileCount;
+            Kb.text = "Patch Extraction : " + Patcher.value.ToString();
+            yield return null;
+        }
         process.WaitForExit();
+        Patcher.value = fileCount;
+        Kb.text = "Patch Extraction : " + Patcher.value.ToString();
         string error = process.StandardError.ReadToEnd();
         // robocopy reports success with exit codes below 8
         if (process.ExitCode < 8)
