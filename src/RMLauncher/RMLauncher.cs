@@ -74,8 +74,7 @@ public class RMLauncher : MonoBehaviour
         UnityWebRequest _www = new UnityWebRequest(Download_Launch_Version);
         _www.method = UnityWebRequest.kHttpVerbGET;
         string dest = Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip";
-        var dh = new DownloadHandlerFile(dest);
-        _www.downloadHandler = dh;
+        _www.downloadHandler = new DownloadHandlerFile(dest);
         
         yield return _www.SendWebRequest();
 
@@ -130,8 +129,7 @@ public class RMLauncher : MonoBehaviour
         UnityWebRequest _www = new UnityWebRequest(Download_new_Launcher);
         _www.method = UnityWebRequest.kHttpVerbGET;
         string dest = Launcher_Path + "/VelraRix/temp/Launcher.zip";
-        var dh = new DownloadHandlerFile(dest);
-        _www.downloadHandler = dh;
+        _www.downloadHandler = new DownloadHandlerFile(dest);
         New_Download = _www;
         yield return _www.SendWebRequest();
 
@@ -197,7 +195,7 @@ public class RMLauncher : MonoBehaviour
         process.WaitForExit();
         Patcher.value = fileCount;
         Kb.text = "Patch Extraction : " + Patcher.value.ToString();
-        string error = process.StandardError.ReadToEnd();
+        process.StandardError.ReadToEnd();
         // robocopy reports success with exit codes below 8
         if (process.ExitCode < 8)
         {
