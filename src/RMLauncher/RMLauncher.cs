@@ -81,8 +81,7 @@ public class RMLauncher : MonoBehaviour
         if (_www.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip", Launcher_Path + "/VelraRix/RMLauncher");
-            string path1 = Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt";
-            ReadTextFile(path1);
+            ReadTextFile(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt");
         }
     }
     void ReadTextFile(string _path) //cerca e prova a leggere il File di testo
@@ -111,10 +110,8 @@ public class RMLauncher : MonoBehaviour
     IEnumerator DeleteCheckVersion()
     {
         yield return new WaitForSeconds(.1f);
-        string filepath = Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt";
-        File.Delete(filepath);
-        string filepath2 = Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip";
-        File.Delete(filepath2);
+        File.Delete(Launcher_Path + "/VelraRix/RMLauncher/VelraRix-main/LauncherVersion.txt");
+        File.Delete(Launcher_Path + "/VelraRix/RMLauncher/LauncherVersion.zip");
     }
     public void DownloadNewVersion()
     {
@@ -136,12 +133,8 @@ public class RMLauncher : MonoBehaviour
         if (New_Download.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/temp/Launcher.zip", Launcher_Path + "/VelraRix/temp");
-            string Initial = Launcher_Path + "/VelraRix/temp/VelraRix-Test/UnityDll.zip";
-            string Final = Launcher_Path + "/VelraRix/temp/VelraRix-Test";
-            ZipFile.ExtractToDirectory(Initial, Final);
-            string Initial2 = Launcher_Path + "/VelraRix/temp/VelraRix-Test/RMLauncher_Data/sharedassets0.assets.resS.zip";
-            string Final2 = Launcher_Path + "/VelraRix/temp/VelraRix-Test/RMLauncher_Data";
-            ZipFile.ExtractToDirectory(Initial2, Final2);
+            ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/temp/VelraRix-Test/UnityDll.zip", Launcher_Path + "/VelraRix/temp/VelraRix-Test");
+            ZipFile.ExtractToDirectory(Launcher_Path + "/VelraRix/temp/VelraRix-Test/RMLauncher_Data/sharedassets0.assets.resS.zip", Launcher_Path + "/VelraRix/temp/VelraRix-Test/RMLauncher_Data");
             _player.New_Launcher = true;
             _player.Version_Launcher = inp_ln;            
             System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
