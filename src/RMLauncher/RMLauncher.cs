@@ -54,10 +54,10 @@ public class RMLauncher : MonoBehaviour
         {
             Test.text = "Fin qui ha scaricato tutto";
             Directory.Delete(Launcher_Path + "/VelraRix/RMLauncher", true);
-            string initial_ThirdPerson = Launcher_Path + "/VelraRix/temp/VelraRix-Test";
+            string initial_Launcher = Launcher_Path + "/VelraRix/temp/VelraRix-Test";
             Directory.CreateDirectory(Launcher_Path + "/VelraRix/RMLauncher");
-            string final_ThirdPerson = Launcher_Path + "/VelraRix/RMLauncher";
-            StartCoroutine(CopyDirectory(initial_ThirdPerson, final_ThirdPerson));
+            string final_Launcher = Launcher_Path + "/VelraRix/RMLauncher";
+            StartCoroutine(CopyDirectory(initial_Launcher, final_Launcher));
         }
         else
         {
